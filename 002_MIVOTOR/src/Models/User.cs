@@ -1,0 +1,7 @@
+namespace MIVOTOR.Models
+{
+    public class User
+    {
+        public int Agency_Id { get; set; }
+    }
+}
