@@ -38,7 +38,6 @@ public sealed class BackEnd : IDisposable
         process = Process.Start(new ProcessStartInfo("dotnet", $"Server.dll --urls {Url}")
         {
             WorkingDirectory = AppContext.BaseDirectory,
-            RedirectStandardOutput = true,
         });
         Phone.WaitUntil(() =>
         {
@@ -47,7 +46,7 @@ public sealed class BackEnd : IDisposable
         }, 60);
     }
 
-    public string Get(string path) => client.GetStringAsync(Url + path).Result;
+    public string Get(string path) => client.GetStringAsync(Url + path).GetAwaiter().GetResult();
 
     public void Dispose()
     {
@@ -63,18 +62,26 @@ public class Phone
 {
     static readonly List<string> alerts = new List<string>();
 
+    /// <summary>
+    /// The alerts shown since the app started, as "title: message".
+    /// </summary>
+    public List<string> Alerts => alerts;
+
     public App App { get; }
+
+    static Phone()
+    {
+        Host.Init();
+        MessagingCenter.Subscribe<Page, AlertArguments>(alerts, Page.AlertSignalName, (page, alert) =>
+        {
+            alerts.Add($"{alert.Title}: {alert.Message}");
+        });
+    }
 
     public Phone(string baseUrl)
     {
         SynchronizationContext.SetSynchronizationContext(new MainThread());
-        Host.Init();
-        MessagingCenter.Unsubscribe<Page, AlertArguments>(alerts, Page.AlertSignalName);
-        MessagingCenter.Subscribe<Page, AlertArguments>(alerts, Page.AlertSignalName, (page, alert) =>
-        {
-            lock (alerts) alerts.Add($"{alert.Title}: {alert.Message}");
-        });
-        lock (alerts) alerts.Clear();
+        alerts.Clear();
         Constants.BASE_URL = baseUrl;
         Constants.getInstance().CurrentUser = null;
         App = new App();
@@ -82,11 +89,6 @@ public class Phone
     }
 
     public Page Shown => Host.ShownPage(App);
-
-    public List<string> Alerts
-    {
-        get { lock (alerts) return alerts.ToList(); }
-    }
 
     public T Find<T>(string name) => Shown.FindByName<T>(name);
 
