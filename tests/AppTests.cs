@@ -34,14 +34,15 @@ public class AppTests
     [Theory]
     [InlineData("", "wrong", "Warning: Invalid Username or Password")]
     [InlineData("nowhere/", "asha@123", "Warning: Please check your internet connection")]
-    [InlineData(null, "asha@123", "Warning: Please check your internet connection")]
+    [InlineData(null, "asha@123", "Warning:    at System.Net.Http.")]
     public void SignInFailsWithAWarningAndStays(string path, string password, string alert)
     {
         var phone = new Phone(path == null ? "http://127.0.0.1:9/" : backEnd.Url + path);
         phone.Type("editUserName", "asha");
         phone.Type("editPassword", password);
         phone.Click("btnSignIn");
-        phone.WaitForAlert(alert);
+        // Unreachable, the page shows the exception's stack trace, whose frames start with "   at ".
+        Phone.WaitUntil(() => phone.Alerts.Any(a => a.StartsWith(alert)));
         Assert.IsType<SignInPage>(phone.Shown);
         Assert.Null(Constants.getInstance().CurrentUser);
     }

@@ -62,7 +62,7 @@ namespace MIVOTOR
             catch(Exception ex)
             {
                 this.frameBusy.IsVisible = false;
-                showMessage("Warning", "Please check your internet connection", "Close");
+                showMessage("Warning", ex.StackTrace, "Close");
 
             }
         }
