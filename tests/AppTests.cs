@@ -41,8 +41,9 @@ public class AppTests
         phone.Type("editUserName", "asha");
         phone.Type("editPassword", password);
         phone.Click("btnSignIn");
-        // Unreachable, the page shows the exception's stack trace, whose frames start with "   at ".
-        Phone.WaitUntil(() => phone.Alerts.Any(a => a.StartsWith(alert)));
+        // Unreachable, the page shows the exception's stack trace, whose frames start with "   at ";
+        // the other two warnings are fixed messages, matched whole.
+        Phone.WaitUntil(() => phone.Alerts.Any(a => path == null ? a.StartsWith(alert) : a == alert));
         Assert.IsType<SignInPage>(phone.Shown);
         Assert.Null(Constants.getInstance().CurrentUser);
     }
