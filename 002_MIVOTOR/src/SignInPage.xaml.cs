@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using Newtonsoft.Json;
@@ -33,8 +34,8 @@ namespace MIVOTOR
                 this.frameBusy.IsVisible = true;
                 using (var client = new HttpClient())
                 {
-                    String url = String.Format("{0}UserName={1}&Password={2}", Constants.LOGIN_URL, Uri.EscapeDataString(this.editUserName.Text.Trim()), Uri.EscapeDataString(this.editPassword.Text.Trim()));
-                    var result = await client.GetAsync(url);
+                    var form = new FormUrlEncodedContent(new Dictionary<String, String> { { "UserName", this.editUserName.Text.Trim() }, { "Password", this.editPassword.Text.Trim() } });
+                    var result = await client.PostAsync(Constants.LOGIN_URL, form);
                     this.frameBusy.IsVisible = false;
                     if (result.StatusCode == HttpStatusCode.OK)//200
                     {

@@ -4,6 +4,7 @@
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Mvc;
 
 var builder = WebApplication.CreateBuilder(args);
 if (builder.Configuration["urls"] == null)
@@ -35,11 +36,12 @@ object SessionView(Session s)
     };
 }
 
-app.MapGet("/api/Login", (string? UserName, string? Password) =>
+// The app posts the user name and password as a form, so the password stays out of the URL.
+app.MapPost("/api/Login", ([FromForm] string? UserName, [FromForm] string? Password) =>
 {
     var user = data.Users.FirstOrDefault(u => u.UserName == UserName && u.Password == Password);
     return user == null ? Results.Text("null", "application/json") : Results.Json(new { user.User_Id, user.UserName, user.Agency_Id });
-});
+}).DisableAntiforgery();
 
 app.MapGet("/api/ForgotPassword", (string? UserName) =>
     Results.Text(data.Users.Any(u => u.UserName == UserName) ? "1" : "0"));

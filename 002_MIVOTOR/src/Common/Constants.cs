@@ -9,7 +9,7 @@ namespace MIVOTOR.Common
         /// </summary>
         public static string BASE_URL = "http://localhost:5080/";
 
-        public static string LOGIN_URL => BASE_URL + "api/Login?";
+        public static string LOGIN_URL => BASE_URL + "api/Login";
         public static string FORGOT_URL => BASE_URL + "api/ForgotPassword?";
         public static string GET_SESSION_LIST_URL => BASE_URL + "api/Sessions?";
         public static string GET_FACULTY_LIST_URL => BASE_URL + "api/Faculty?";
