@@ -104,6 +104,18 @@ public class AppTests
     }
 
     [Fact]
+    public void AttendanceHidesTheBusyOverlayWhenTheSessionsComeBackEmpty()
+    {
+        var phone = new Phone(backEnd.Url);
+        phone.SignIn();
+        Constants.BASE_URL = BackEnd.EmptyReplies();
+        phone.Tap("btnAttendance");
+        Assert.True(phone.Find<ContentView>("frameBusy").IsVisible);
+        Phone.WaitUntil(() => !phone.Find<ContentView>("frameBusy").IsVisible);
+        Assert.Empty(phone.Alerts);
+    }
+
+    [Fact]
     public void SubmittedAttendanceIsStoredAndShown()
     {
         var phone = OpenAttendance();

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using FormsHost;
 using MIVOTOR;
 using MIVOTOR.Common;
@@ -31,10 +32,7 @@ public sealed class BackEnd : IDisposable
 
     public BackEnd()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-        listener.Stop();
+        Url = FreeUrl();
         process = Process.Start(new ProcessStartInfo("dotnet", $"Server.dll --urls {Url}")
         {
             WorkingDirectory = AppContext.BaseDirectory,
@@ -44,6 +42,34 @@ public sealed class BackEnd : IDisposable
             try { return Get("api/ForgotPassword?UserName=") == "0"; }
             catch (HttpRequestException) { return false; }
         }, 60);
+    }
+
+    static string FreeUrl()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+        listener.Stop();
+        return url;
+    }
+
+    /// <summary>
+    /// Starts a server on a free loopback port that answers every request with 200 OK and an empty
+    /// body, and returns its address.
+    /// </summary>
+    public static string EmptyReplies()
+    {
+        var listener = new HttpListener();
+        listener.Prefixes.Add(FreeUrl());
+        listener.Start();
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                (await listener.GetContextAsync()).Response.Close();
+            }
+        });
+        return listener.Prefixes.Single();
     }
 
     public string Get(string path) => client.GetStringAsync(Url + path).GetAwaiter().GetResult();

@@ -99,6 +99,10 @@ namespace MIVOTOR
                             frameBusy.IsVisible = false;
 
                         }
+                        else
+                        {
+                            frameBusy.IsVisible = false;
+                        }
                     }
                     else
                     {
