@@ -73,8 +73,7 @@ namespace MIVOTOR
 
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        // .Result blocks until the body is read. An empty body leaves frameBusy
-                        // visible, because it is hidden only inside this branch.
+                        // .Result blocks until the body is read.
                         string res = response.Content.ReadAsStringAsync().Result;
                         if (!string.IsNullOrEmpty(res))
                         {
@@ -94,6 +93,10 @@ namespace MIVOTOR
                                 listView.ItemsSource = sessionList.Where(i => i.ProgramInfo.Contains(keyWord));
                             }
 
+                            frameBusy.IsVisible = false;
+                        }
+                        else
+                        {
                             frameBusy.IsVisible = false;
                         }
                     }
@@ -270,8 +273,7 @@ namespace MIVOTOR
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
                             string res = response.Content.ReadAsStringAsync().Result;
-                            // An empty body on a 200 response leaves frameBusy visible and shows
-                            // no message.
+                            // An empty body on a 200 response shows no message.
                             if (!string.IsNullOrEmpty(res))
                             {
                                 // The session list is fetched again on the same client, so the
@@ -303,6 +305,10 @@ namespace MIVOTOR
                                 frameBusy.IsVisible = false;
 
                                 showMessage("Facutly Update", res, "Close");
+                            }
+                            else
+                            {
+                                frameBusy.IsVisible = false;
                             }
                         }
 						else
