@@ -88,7 +88,7 @@ public class AppTests
     {
         var phone = OpenAttendance();
         var list = phone.Find<ListView>("listView");
-        Assert.Equal(new[] { "S1001", "S1002", "S1003" }, Sessions(list).Select(s => s.SessionID));
+        Assert.Equal(new[] { "S1001", "S1002", "S1003", "S1004" }, Sessions(list).Select(s => s.SessionID));
         Phone.Within<SearchBar>(phone.Shown).Single().Text = "Engine";
         var session = Assert.Single(Sessions(list));
         list.NotifyRowTapped(0, null);
@@ -180,6 +180,22 @@ public class AppTests
         Assert.Equal(before, backEnd.Get("api/Sessions?Agency_Id=101"));
     }
 
+    [Fact]
+    public void TrainerCarriesNoFacultyOverToASessionThatHasNone()
+    {
+        var phone = OpenTrainer();
+        var list = phone.Find<ListView>("listView");
+        Phone.Tap(OpenPicker(phone, list)[2]);
+        phone.Tap("btnCancel");
+        Phone.Within<SearchBar>(phone.Shown).Single().Text = "Brake";
+        Assert.Equal("S1004", Assert.Single(Sessions(list)).SessionID);
+        Assert.All(OpenPicker(phone, list), radio => Assert.False(radio.Children[0].IsVisible));
+        phone.Tap("btnOk");
+        Assert.False(phone.Find<ContentView>("frameBusy").IsVisible);
+        var stored = JsonConvert.DeserializeObject<List<Session>>(backEnd.Get("api/Sessions?Agency_Id=101"));
+        Assert.Equal(0, stored.Single(s => s.SessionID == "S1004").Faculty_Id);
+    }
+
     Phone OpenAttendance()
     {
         var phone = new Phone(backEnd.Url);
@@ -196,7 +212,7 @@ public class AppTests
         phone.Tap("btnTrainer");
         Phone.WaitUntil(() => Sessions(phone.Find<ListView>("listView")).Any()
             && phone.Find<ListView>("facultyListView").ItemsSource != null);
-        Assert.Equal(new[] { "S1001", "S1002", "S1003" }, Sessions(phone.Find<ListView>("listView")).Select(s => s.SessionID));
+        Assert.Equal(new[] { "S1001", "S1002", "S1003", "S1004" }, Sessions(phone.Find<ListView>("listView")).Select(s => s.SessionID));
         return phone;
     }
 

@@ -166,6 +166,12 @@ namespace MIVOTOR
             }
 
             var facultyID = selectedSession.Faculty_Id.ToString();
+            // A faculty chosen for another session is not carried over to this one.
+            if (selectedItem != null)
+            {
+                setChecked(selectedItem, false);
+            }
+            selectedFaculty = null;
             // The faculty cells are reached through the ListView's non-public TemplatedItems
             // property. If that property is not found, no radio is preselected, but the pop-up
             // still opens.
@@ -173,8 +179,7 @@ namespace MIVOTOR
             if (templatedItemsProperty != null)
             {
                 // Cells exist only for items that have been templated. If the session's faculty
-                // has no cell yet, nothing is checked, and selectedFaculty keeps its earlier
-                // value.
+                // has no cell yet, nothing is checked, and OK posts nothing until one is chosen.
                 var templatedItems = templatedItemsProperty.GetValue(facultyListView) as ITemplatedItemsList<Cell>;
                 foreach (Cell cell in templatedItems)
                 {
