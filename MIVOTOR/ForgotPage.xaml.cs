@@ -41,13 +41,13 @@ namespace MIVOTOR
                   
                     // Constants.FORGOT_URL must already end where the query string begins, since
                     // "UserName=" is appended directly and the text is not URL-encoded.
-                    string CheckLogin = string.Format("{0}UserName={1}", Constants.FORGOT_URL, editUserName1.Text.Trim());
+                    string url = string.Format("{0}UserName={1}", Constants.FORGOT_URL, editUserName1.Text.Trim());
                    
-                    var stuff = await client.GetAsync(CheckLogin);
+                    var result = await client.GetAsync(url);
                     frameBusy.IsVisible = false;
-                    if (stuff.StatusCode == System.Net.HttpStatusCode.OK)
+                    if (result.StatusCode == System.Net.HttpStatusCode.OK)
                     {
-                        var cont = stuff.Content.ReadAsStringAsync().Result;
+                        var cont = result.Content.ReadAsStringAsync().Result;
                         // A body of "null" is treated like an empty reply, and nothing is shown to
                         // the user.
                         if (!string.IsNullOrEmpty(cont) && !cont.ToLower().Equals("null") )
@@ -81,14 +81,14 @@ namespace MIVOTOR
             {
                 frameBusy.IsVisible = false;
 
-                showMessage("Warning", ex.StackTrace.ToString(), "Close");
+                showMessage("Warning", ex.StackTrace, "Close");
             }
 
         }
 
-        private void showMessage(string v1, string stackTrace, string v2)
+        private void showMessage(string title, string message, string cancel)
         {
-            DisplayAlert(v1, stackTrace, v2);
+            DisplayAlert(title, message, cancel);
         }
 
         private void EditUsername1_TextChanged(System.Object sender, TextChangedEventArgs e)
