@@ -109,7 +109,7 @@ namespace MIVOTOR
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 frameBusy.IsVisible = false;
                 showMessage("Warning", "Please check your internet connection", "Close");
@@ -197,7 +197,7 @@ namespace MIVOTOR
                     }
 
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     frameBusy.IsVisible = false;
                     showMessage("Warning", "Please check your internet connection", "Close");

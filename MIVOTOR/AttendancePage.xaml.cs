@@ -115,7 +115,7 @@ namespace MIVOTOR
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 frameBusy.IsVisible = false;
                 showMessage("Warning", "Please check your internet connection", "Close");
