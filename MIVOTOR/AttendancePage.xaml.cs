@@ -131,8 +131,8 @@ namespace MIVOTOR
         private void Listview_ItemTapped(object sender, ItemTappedEventArgs e)
         {
 
-            var DataSelected = listView.SelectedItem as Session;
-            Navigation.PushAsync(new AttendanceDetailPage(DataSelected));
+            var selectedSession = listView.SelectedItem as Session;
+            Navigation.PushAsync(new AttendanceDetailPage(selectedSession));
         }
 
         private void Search_TextChanged(object sender, TextChangedEventArgs e)
